@@ -1,0 +1,220 @@
+using System;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.IO;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Net.NetworkInformation;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Crypto;
+
+
+namespace iMiniArchiver
+{
+	internal class Program
+	{
+
+        public const String FILE_EXTENSION = ".valdeVan";
+		internal static Mutex mutexObj = null;
+
+		/// <summary>
+		/// Der Haupteinstiegspunkt für die Anwendung.
+		/// </summary>
+		[STAThread]
+		static void Main(string[] args)
+		{
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+
+            Form myForm = null;
+			bool mutexOne = false;
+            String tempFileName = "";
+            String logFile = "";
+            String outletmp = null;
+            bool bDoNotArchiveNameMapping = false;
+            bool usedFirstTime = false;
+            bool deleteFilesAfterArchiving = false;
+            bool FillTempWithExistingCertificates = false;
+            bool ConvertV5CertificateToV6 = false;
+            bool writeOldAeskyAfterV5 = false;
+
+			try
+			{
+                // The mutex is created owned; only the first instance gets mutexOne true, and only
+                // then is it released in the finally block.
+                mutexObj = new Mutex(true, "valdeVan Mini Archiver only One-Instance Startupcheck", out mutexOne);
+				if (!mutexOne)
+				{
+					MessageBox.Show("There is an other instance of the valdeVan Mini Archiver already running.\r\nPlease exit before starting a new instance.", "Already running", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				}
+				else
+				{
+
+                    string strFirstParameter = "";
+					// Switches may appear in any order; every argument that is not a recognised
+					// switch is joined with spaces into one path, so unquoted paths containing
+					// spaces still work.
+					foreach (String arg in args)
+					{
+						if (arg.Equals("-h") || arg.Equals("/h"))
+						{
+							HelpForm helpForm = new HelpForm();
+                            Application.Run(helpForm);
+						}
+                        else if (arg.Equals("-b") || arg.Equals("/b"))
+                            bDoNotArchiveNameMapping = true;
+                        else if (arg.Equals("-s") || arg.Equals("/s"))
+                            usedFirstTime = true;
+                        else if (arg.Equals("-e") || arg.Equals("/e"))
+                            deleteFilesAfterArchiving = true;
+                        else if (arg.Equals("-c") || arg.Equals("/c"))
+                            FillTempWithExistingCertificates = true;
+                        else if (arg.Equals("-d") || arg.Equals("/d"))
+                            ConvertV5CertificateToV6 = true;
+                        else if (arg.Equals("-f") || arg.Equals("/f"))
+                            writeOldAeskyAfterV5 = true;
+                        else if (arg.StartsWith("-t:") || arg.StartsWith("/t:"))
+						{
+                            tempFileName = arg.Substring(3);
+						}
+                        else if (arg.StartsWith("-l:") || arg.StartsWith("/l:"))
+                        {
+                            // An existing log file is deleted, so each run starts a fresh log.
+                            logFile = arg.Substring(3);
+                            if (File.Exists(logFile))
+                                File.Delete(logFile);
+                        }
+                        else
+                        {
+                            strFirstParameter += arg + " ";
+                        }
+					}
+                    // Trimming removes the space appended after the last path fragment.
+                    strFirstParameter = strFirstParameter.Trim();
+
+					// Any arguments that are not switches and do not start with "-i" are treated
+					// as a file or folder path; no path, or "-i", opens the configuration form
+					// instead.
+					if (args.Length >= 1 && !strFirstParameter.StartsWith("-i"))
+					{
+                        FileInfo file = new FileInfo(strFirstParameter);
+                        #region handle zip files
+                        // Only the first four characters of the extension are compared, ignoring
+                        // case, so any name ending in ".lan" is passed through CheckCopyTempFile
+                        // first.
+                        if (file.FullName.EndsWith(FILE_EXTENSION.Substring(0, 4), StringComparison.InvariantCultureIgnoreCase)) {
+                            // first check this file, perhaps we have to debunzip it
+                            file = new FileInfo(Misc.CheckCopyTempFile(file));
+                            // A different path means a temporary copy was made; it is remembered
+                            // in outletmp so the finally block deletes it.
+                            if (!file.FullName.Equals(strFirstParameter))
+                            {
+                                outletmp = file.FullName;
+                                myForm = new InfoForm();
+                                ((InfoForm)myForm).SetFileName(file.FullName);
+                            } 
+                        }
+                        #endregion
+                        #region temp file handling
+                        if (file.FullName.EndsWith(FILE_EXTENSION) && myForm==null)
+						{
+                            // Matches names such as "00003(2).valdeVan" or "00003 (2).valdeVan": a
+                            // five digit version followed by a bracketed copy counter.
+                            Regex r1 = new Regex(@"(?<COUNT>[\d]{5})[\.\ ](\([\d]+\))[\.]?valdeVan");
+                            
+                            // Such names, and files under Temporary Internet Files, are copied to
+                            // a temp file and shown read-only in InfoForm instead of being
+                            // restored with LoadForm.
+                            if(r1.Match(file.Name).Success || file.FullName.Contains("Temporary Internet Files"))
+                            {
+                                file = new FileInfo(Misc.GetCopyTempFile(file));
+                                if (!file.FullName.Equals(strFirstParameter))
+                                    outletmp = file.FullName;
+                            myForm = new InfoForm();
+                            ((InfoForm)myForm).SetFileName(file.FullName);
+                            } else {
+							    myForm = new LoadForm(file.FullName, bDoNotArchiveNameMapping, writeOldAeskyAfterV5, logFile);
+                            }
+						}
+                        #endregion
+                        #region save
+                        else if (myForm == null)
+						{
+                            try
+                            {
+                                // FileInfo.Length throws FileNotFoundException for a folder, which
+                                // is what sends directories to the catch below. The limit is 10 *
+                                // 1024 * 1024 = 10485760 bytes.
+                                if (file.Length < 1024 * 1024 * 10)
+                                {
+                                    String[] filenames = new String[1] {strFirstParameter};
+                                    myForm = new SaveForm(filenames, bDoNotArchiveNameMapping, tempFileName, deleteFilesAfterArchiving, FillTempWithExistingCertificates, ConvertV5CertificateToV6, logFile);
+                                }
+                                else
+                                {
+                                    MessageBox.Show("Files greater than 10 MB are not supported.", "valdeVan Mini Archiver", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                                    Environment.Exit(-1);
+                                }
+                            }
+                            #region handle directory archiving
+                            catch (FileNotFoundException)
+                            {
+                                DirectoryInfo dir = new DirectoryInfo(strFirstParameter);
+                                if (dir.Exists)
+                                {
+                                    myForm = new iMiniArchiver.DirectoryArchiving.DirectorySaveForm(dir, bDoNotArchiveNameMapping, tempFileName, deleteFilesAfterArchiving, FillTempWithExistingCertificates, ConvertV5CertificateToV6, logFile);
+                                }
+                                else
+                                    throw;
+                            }
+                            #endregion
+                        }
+                        #endregion
+					}
+					else
+					{
+                        myForm = new ConfigForm();
+                        if(strFirstParameter.StartsWith("-i"))
+                            ((ConfigForm)myForm).Install();
+					}
+
+                    if(myForm!=null)
+                        Application.Run(myForm);
+				}
+			}
+			catch (Exception ex)
+			{
+				string strMessage = ex.Message;
+				ConnectionError newConnectionError = new ConnectionError("Unexpected error", strMessage, ex, null);
+				newConnectionError.ShowDialog();
+				Environment.Exit(-1);
+			}
+			finally
+			{
+                try
+                {
+                    // Deleting the temporary copy is best effort; a failure here must not hide an
+                    // earlier error or skip releasing the mutex.
+                    if (outletmp != null && File.Exists(outletmp))
+                        File.Delete(outletmp);
+                }
+                catch { }
+
+                if (myForm != null)
+                {
+                    myForm.Dispose();
+                    myForm = null;
+                }
+				if (mutexObj != null)
+				{
+                    if (mutexOne)
+                        mutexObj.ReleaseMutex();
+					mutexObj = null;
+				}
+                System.GC.WaitForPendingFinalizers();
+                System.GC.Collect();
+			}
+		}
+	}
+}
