@@ -6,7 +6,6 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
 using System.Globalization;
 using System.Windows.Forms;
-using WinFormsTest;
 
 
 namespace iMiniArchiver

@@ -228,9 +228,10 @@ namespace iMiniArchiver
 
 							// Change file attributes back to the Time of last acces (created, last mod)
 				  				FileInfo fileInfo = new FileInfo(origfile);
-							fileInfo.LastAccessTime = EncryptionHelper.Instance.XMLGetValue(_fileName).CreationTime;
+							// creation time first: where there is none (Mono on Unix) setting it sets the access time
+							fileInfo.CreationTime = EncryptionHelper.Instance.XMLGetValue(_fileName).CreationTime;
+							fileInfo.LastAccessTime = EncryptionHelper.Instance.XMLGetValue(_fileName).LastAccessTime;
 							fileInfo.LastWriteTime = EncryptionHelper.Instance.XMLGetValue(_fileName).LastModifiedTime;
-							fileInfo.CreationTime = EncryptionHelper.Instance.XMLGetValue(_fileName).LastAccessTime;
 
 							// start application ...
 							if (_startApplication)
@@ -483,7 +484,9 @@ namespace iMiniArchiver
           XmlDocument testdoc = new XmlDocument(); //Create a new XmlDocument
           EncryptionHelper.DecryptXmlFileSecureOnly(new FileInfo(ita), ref testdoc, key);
 
-          // change ACL back to source values
+          // change ACL back to source values (NTFS rights, Windows only)
+          if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+          {
           FileSecurity sourceSecurity = new FileInfo(_fileName).GetAccessControl(AccessControlSections.Access);
           FileSecurity destSecurity = fileInfoLnk.GetAccessControl(AccessControlSections.Access);
 
@@ -502,6 +505,7 @@ namespace iMiniArchiver
 
           // apply new access rules to destination file
           fileInfoLnk.SetAccessControl(destSecurity);
+          }
 
           if (_deleteSource) File.Delete(_fileName);
         }

@@ -139,6 +139,11 @@ namespace iMiniArchiver
         {
         }
 
+        public ConnectionError(string message, string title, Exception ex)
+            : this(message, title, ex, null)
+        {
+        }
+
         private bool _noClose;
 
 		public bool NoClose

@@ -7,7 +7,6 @@ using System.Security.Cryptography.Xml;
 using System.IO;
 using System.Collections.Generic;
 using System.Globalization;
-using WinFormsTest;
 
 namespace iMiniArchiver
 {

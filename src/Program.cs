@@ -7,7 +7,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Net.NetworkInformation;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using Crypto;
 
 
 namespace iMiniArchiver
@@ -61,6 +60,7 @@ namespace iMiniArchiver
 						{
 							HelpForm helpForm = new HelpForm();
                             Application.Run(helpForm);
+                            return;
 						}
                         else if (arg.Equals("-b") || arg.Equals("/b"))
                             bDoNotArchiveNameMapping = true;

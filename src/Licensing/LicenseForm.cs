@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Text;
 using System.Windows.Forms;
 using System.IO;
-using WinFormsTest;
 
 namespace iMiniArchiver.Licensing
 {
