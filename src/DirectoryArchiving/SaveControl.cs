@@ -88,13 +88,12 @@ namespace iMiniArchiver.DirectoryArchiving
                 archiver.AutoSave = _autoSave;
                 archiver.BatchLogFile = _batchLogFile;
                 archiver.ExpectedLinkFile = Path.Combine(_directory, String.Format("{0}.{1:D5}{2}", lfi.FileName, lfi.VersionNumber + 1, Program.FILE_EXTENSION));
-                ListViewItem row = item;
                 archiver.SaveEnd += delegate(object sender, EventArgs e)
                 {
                     lfi.SuccssfulSaved = true;
                     lfi.SaveLinkFileName = ((SaveEventArgs)e).LinkFileName;
                     lfi.AddNewLinkFile(lfi.SaveLinkFileName);
-                    row.SubItems[3].Text = lfi.GetSatusString();
+                    item.SubItems[3].Text = lfi.GetSatusString();
                 };
                 archiver.DoSave();
             }
