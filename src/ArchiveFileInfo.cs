@@ -118,7 +118,7 @@ namespace iMiniArchiver
             _owner = scrt["Owner"].InnerText;
             _comment = pblc["Comment"].InnerText;
             if(pblc["FileVersion"] != null) _fileVersion = pblc["FileVersion"].InnerText;
-            cscid = scrt["CSCID"].InnerText;
+            if(scrt["CSCID"] != null) cscid = scrt["CSCID"].InnerText;
             _host = scrt["Host"].InnerText;
 
             _remoteUser = scrt["UntUser"].InnerText;

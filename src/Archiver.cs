@@ -428,7 +428,7 @@ namespace iMiniArchiver
         // Retrieve bytes of orig filename
         inc[0] = File.ReadAllBytes(_fileName);
 
-        met[0] = metaMemory.GetBuffer();
+        met[0] = metaMemory.ToArray();
         sel[0] = "00000000000000000000000000000000000000000000000000000000000000000000";
 
         if (_encrypt && _compress)
@@ -449,6 +449,9 @@ namespace iMiniArchiver
         strCscId = wr.CreateCsc(strSecret, strRetention, strProp, inc, met, sel, iStub);
 
         ita = _expectedLinkFile;
+        // no expected name: automatic renaming to the first version that has no link file yet
+        for (int version = 1; _expectedLinkFile == null && (ita == null || File.Exists(ita)); version++)
+          ita = String.Format("{0}.{1:D5}{2}", _fileName, version, Program.FILE_EXTENSION);
 
         #region check stored archive hash
         // check stored archive hash

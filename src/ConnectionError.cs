@@ -256,12 +256,14 @@ namespace iMiniArchiver
             try
             {
                 FileInfo fi = new FileInfo(Application.ExecutablePath);
-                StreamWriter sw = new StreamWriter(Path.Combine(fi.Directory.FullName, "valdeVanMiniArchiver.error.log"), true);
-                sw.WriteLine("------------------------ {0} ------------------------", DateTime.Now.ToString());
-                sw.WriteLine(message);
-                sw.WriteLine("---------------------------------------------------------------------");
-                sw.Flush();
-                sw.Close();
+                using (StreamWriter sw = new StreamWriter(Path.Combine(fi.Directory.FullName, "valdeVanMiniArchiver.error.log"), true))
+                {
+                    sw.WriteLine("------------------------ {0} ------------------------", DateTime.Now.ToString());
+                    sw.WriteLine(message);
+                    sw.WriteLine("---------------------------------------------------------------------");
+                    sw.Flush();
+                    sw.Close();
+                }
             }
             catch
             {

@@ -44,8 +44,9 @@ namespace iMiniArchiver
 
 			try
 			{
-                xSchema = XmlSchema.Read(XmlReader.Create(schemaFile),
-					new ValidationEventHandler(Schema_ValidationEventHandler));
+                using (XmlReader schemaReader = XmlReader.Create(schemaFile))
+                    xSchema = XmlSchema.Read(schemaReader,
+					    new ValidationEventHandler(Schema_ValidationEventHandler));
 			}
 			catch (Exception exc) 
 			{
@@ -86,12 +87,14 @@ namespace iMiniArchiver
 		/// </summary>
 		public string ValidateAgainstSchema(string xdoc, string schema)
 		{
-            // Valid starts true and is set false only by settings_ValidationEventHandler, so it is
-            // meaningful only after a validation pass.
+            // Valid starts true and is set false by settings_ValidationEventHandler or a read
+            // error, so it is meaningful only after a validation pass.
             _valid = true;
+            strSchemaMess = "";
             XmlReaderSettings config = new XmlReaderSettings();
-            config.Schemas.Add(XmlSchema.Read(XmlReader.Create(schema),
-					new ValidationEventHandler(Schema_ValidationEventHandler)));
+            using (XmlReader schemaReader = XmlReader.Create(schema))
+                config.Schemas.Add(XmlSchema.Read(schemaReader,
+					    new ValidationEventHandler(Schema_ValidationEventHandler)));
             config.ValidationType = ValidationType.Schema;
             config.ValidationEventHandler += new ValidationEventHandler(settings_ValidationEventHandler);
             
@@ -106,9 +109,11 @@ namespace iMiniArchiver
             }
             catch (Exception e)
             {
-                // strSchemaMess is not cleared first, so an older message can be returned when
-                // this validation reports nothing.
+                _valid = false;
                 strSchemaMess = e.Message;
+            }
+            finally
+            {
                 validationReader.Close();
             }
 
@@ -118,6 +123,7 @@ namespace iMiniArchiver
 
         public string ValidateAgainstSchema(Stream xdoc, XmlSchemaSet schema) {
             _valid = true;
+            strSchemaMess = "";
             XmlReaderSettings config = new XmlReaderSettings();
             config.Schemas.Add(schema);
             config.ValidationType = ValidationType.Schema;
@@ -129,6 +135,7 @@ namespace iMiniArchiver
                 do {
                 } while (validationReader.Read());
             } catch (Exception e) {
+                _valid = false;
                 strSchemaMess = e.Message;
                 validationReader.Close();
             }

@@ -138,16 +138,18 @@ namespace iMiniArchiver
             // replace the unencrypted XmlElement with an encrypted element
             EncryptedXml.ReplaceElement(doc.DocumentElement, encDataXml, true);
 
-            FileStream file = new FileStream(targetFile, FileMode.Create);
-            XmlTextWriter writer = new XmlTextWriter(file, Encoding.UTF8);
-            writer.Formatting = Formatting.Indented;
-            writer.Indentation = 1;
-            writer.IndentChar = '\t';
-            doc.Save(writer);
-            writer.Flush();
-            file.Flush();
-            writer.Close();
-            file.Close();
+            using (FileStream file = new FileStream(targetFile, FileMode.Create))
+            using (XmlTextWriter writer = new XmlTextWriter(file, Encoding.UTF8))
+            {
+                writer.Formatting = Formatting.Indented;
+                writer.Indentation = 1;
+                writer.IndentChar = '\t';
+                doc.Save(writer);
+                writer.Flush();
+                file.Flush();
+                writer.Close();
+                file.Close();
+            }
         }
 
         internal static void EncryptXmlFileSecureOnly(XmlDocument doc, byte[] base64pathword, string targetFile)
@@ -170,15 +172,17 @@ namespace iMiniArchiver
             // replace the unencrypted XmlElement with an encrypted element
             EncryptedXml.ReplaceElement(doc.DocumentElement["secure"], encDataXml, true);
 
-            FileStream file = new FileStream(targetFile, FileMode.Create);
-            XmlTextWriter writer = new XmlTextWriter(file, Encoding.UTF8);
-            writer.Formatting = Formatting.Indented;
-            writer.Indentation = 1;
-            writer.IndentChar = '\t';
-            doc.Save(writer);
-            writer.Flush();
-            writer.Close();
-            file.Close();
+            using (FileStream file = new FileStream(targetFile, FileMode.Create))
+            using (XmlTextWriter writer = new XmlTextWriter(file, Encoding.UTF8))
+            {
+                writer.Formatting = Formatting.Indented;
+                writer.Indentation = 1;
+                writer.IndentChar = '\t';
+                doc.Save(writer);
+                writer.Flush();
+                writer.Close();
+                file.Close();
+            }
         }
 
         internal static void DecryptXmlFile(FileInfo encryptedFile, ref XmlDocument doc, byte[] base64pathword)

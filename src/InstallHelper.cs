@@ -50,7 +50,7 @@ namespace iMiniArchiver
 		/// Get ShortcutTarget for a given Shortcut
 		/// </summary>
 		/// <param name="linkFile"></param>
-		/// <returns></returns>
+		/// <returns>the target path, or null when the shortcut can't be read</returns>
 		public static string GetShortCutTarget(string linkFile)
 		{
 			try
@@ -62,9 +62,9 @@ namespace iMiniArchiver
 
 				return iwhRuntimeShortcut.TargetPath;
 			}
-			catch(Exception ex)
+			catch(Exception)
 			{
-				return ex.Message;
+				return null;
 			}
 		}
 	
@@ -106,7 +106,8 @@ namespace iMiniArchiver
 
 				// Create the ProperName - Type
 				Key = Registry.ClassesRoot.CreateSubKey(ProperName);
-				Key.SetValue("", FullName);
+				if(FullName != null) //prevents exception from being thrown
+					Key.SetValue("", FullName);
 
 				Key.Close();
 
@@ -119,8 +120,9 @@ namespace iMiniArchiver
 				}
 
 				// Create the Type - Commands Shell
-				Key = Registry.ClassesRoot.CreateSubKey(ProperName + "\\Shell\\" + CommandsCaptions);
-				Key = Key.CreateSubKey("Command");
+				RegistryKey verbKey = Registry.ClassesRoot.CreateSubKey(ProperName + "\\Shell\\" + CommandsCaptions);
+				Key = verbKey.CreateSubKey("Command");
+				verbKey.Close();
 				Key.SetValue("", CommandsCommand);
 				Key.Close();
 

@@ -96,7 +96,7 @@ namespace iMiniArchiver
 					// Any arguments that are not switches and do not start with "-i" are treated
 					// as a file or folder path; no path, or "-i", opens the configuration form
 					// instead.
-					if (args.Length >= 1 && !strFirstParameter.StartsWith("-i"))
+					if (strFirstParameter.Length > 0 && !strFirstParameter.StartsWith("-i"))
 					{
                         FileInfo file = new FileInfo(strFirstParameter);
                         #region handle zip files
@@ -108,7 +108,7 @@ namespace iMiniArchiver
                             file = new FileInfo(Misc.CheckCopyTempFile(file));
                             // A different path means a temporary copy was made; it is remembered
                             // in outletmp so the finally block deletes it.
-                            if (!file.FullName.Equals(strFirstParameter))
+                            if (!file.FullName.Equals(Path.GetFullPath(strFirstParameter)))
                             {
                                 outletmp = file.FullName;
                                 myForm = new InfoForm();
@@ -121,7 +121,7 @@ namespace iMiniArchiver
 						{
                             // Matches names such as "00003(2).valdeVan" or "00003 (2).valdeVan": a
                             // five digit version followed by a bracketed copy counter.
-                            Regex r1 = new Regex(@"(?<COUNT>[\d]{5})[\.\ ](\([\d]+\))[\.]?valdeVan");
+                            Regex r1 = new Regex(@"(?<COUNT>[\d]{5})[\.\ ]?(\([\d]+\))[\.]?valdeVan");
                             
                             // Such names, and files under Temporary Internet Files, are copied to
                             // a temp file and shown read-only in InfoForm instead of being
@@ -188,7 +188,8 @@ namespace iMiniArchiver
 				string strMessage = ex.Message;
 				ConnectionError newConnectionError = new ConnectionError("Unexpected error", strMessage, ex, null);
 				newConnectionError.ShowDialog();
-				Environment.Exit(-1);
+				// the exit code is set rather than exiting here, so the finally block still runs
+				Environment.ExitCode = -1;
 			}
 			finally
 			{

@@ -76,15 +76,17 @@ namespace iMiniArchiver.DirectoryArchiving
                     }
                 }
                 // Runs for every file, including link, skipped and unreadable ones, so the steps
-                // match the file count added to the bar's Maximum in Shown.
+                // match the file count set as the bar's Maximum in Shown.
                 IncreaseProgressBar(fi.Name);
             }
 
             foreach (string link in linkFiles)
             {
-                // Each link name must be at least 15 characters long. The base name is what
-                // remains after dropping the last 15, so a 20-character link name gives the first
-                // 5.
+                // A link name has at least 15 characters; a shorter one is skipped. The base name is
+                // what remains after dropping the last 15, so a 20-character link name gives the
+                // first 5.
+                if (link.Length < 15)
+                    continue;
                 string name = link.Substring(0, link.Length - 15);
                 // A link whose base file was listed is attached to that entry. Otherwise an entry
                 // flagged true is made for the base file and registered, so later links with the
@@ -170,7 +172,7 @@ namespace iMiniArchiver.DirectoryArchiving
 
         private void DirectorySaveForm_Shown(object sender, EventArgs e)
         {
-            progressBar1.Maximum += dir.GetFiles("*", SearchOption.TopDirectoryOnly).Length; 
+            progressBar1.Maximum = dir.GetFiles("*", SearchOption.TopDirectoryOnly).Length; 
             // Loading starts from Shown, so the window handle already exists for the Invoke calls
             // in LoadFiles.
             Thread thread = new Thread(new ThreadStart(LoadFiles));

@@ -154,7 +154,7 @@ namespace iMiniArchiver.DirectoryArchiving
                 String hashstr = EncryptionHelper.XMLGetPublicValue(filename, "/valdeVanLink/public/FileHash");
                 // Counts as unmodified when the hash matches the one stored in the link, or when
                 // the file is missing.
-                if ((hash != null && hash.Equals(hashstr)) || !_file.Exists)
+                if ((hash != null && hash.Equals(hashstr)) || _file == null || !_file.Exists)
                 {
                     _isModified = false;
                 }

@@ -1,6 +1,7 @@
 // Stand-in for the WormRaid WORM storage server, which cannot be had here: a small SOAP service
 // on HttpListener at 127.0.0.1 that answers the four operations the WormRaid proxy calls.
-// A CSC's bytes are kept in the storage folder as <id>, its secret as <id>.secret.
+// A CSC's bytes are kept in the storage folder as <id>, its metadata as <id>.meta, its secret
+// as <id>.secret.
 //   usage: mono WormRaidServer.exe <port> <storage folder>
 using System;
 using System.Globalization;
@@ -70,6 +71,7 @@ namespace WormRaidServer
                 string newId = now.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture) + "-" + retention + "-"
                     + Sha512Hex(Guid.NewGuid().ToByteArray().Concat(content).ToArray());
                 File.WriteAllBytes(Path.Combine(_storage, newId), content);
+                File.WriteAllBytes(Path.Combine(_storage, newId + ".meta"), Convert.FromBase64String((string)call.Element(ns + "met").Elements().First()));
                 File.WriteAllText(Path.Combine(_storage, newId + ".secret"), secret);
                 return new XElement(ns + "CreateCscResult", newId);
             }
@@ -92,6 +94,7 @@ namespace WormRaidServer
                     if (DateTime.Today < retention)
                         throw new Exception("CSC '" + cscId + "' is retained until " + retention.ToString("yyyy-MM-dd") + " and cannot be deleted.");
                     File.Delete(path);
+                    File.Delete(path + ".meta");
                     File.Delete(path + ".secret");
                     return null;
             }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using iMiniArchiver.DirectoryArchiving;
 using Xunit;
@@ -24,6 +25,9 @@ namespace iMiniArchiver.Tests
             Assert.Equal(Archiver.GetHashAsHexString(file), EncryptionHelper.XMLGetPublicValue(link, "/valdeVanLink/public/FileHash"));
             string cscId = EncryptionHelper.Instance.XMLGetValue(link).CscId;
             Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(Path.Combine(_fixture.Storage, cscId)));
+            string meta = File.ReadAllText(Path.Combine(_fixture.Storage, cscId + ".meta"));
+            Assert.EndsWith("</valdeVanLink>", meta, StringComparison.Ordinal); // no unused bytes after it
+            Assert.Contains("<FileName>report.txt</FileName>", meta);
 
             File.AppendAllText(file, ", changed");
             Assert.Equal(0, ProgramFixture.Run("-b", file));
@@ -36,6 +40,7 @@ namespace iMiniArchiver.Tests
             string folder = _fixture.NewFolder();
             File.WriteAllText(Path.Combine(folder, "a.txt"), "a");
             File.WriteAllText(Path.Combine(folder, "b.txt"), "b");
+            File.WriteAllText(Path.Combine(folder, "b.valdeVan"), "too short a name for a link");
 
             Assert.Equal(0, ProgramFixture.Run("-b", folder));
             Assert.True(File.Exists(Path.Combine(folder, "a.txt.00001.valdeVan")));

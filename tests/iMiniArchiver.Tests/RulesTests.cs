@@ -41,6 +41,36 @@ namespace iMiniArchiver.Tests
             Assert.Equal(5, Archiver.CheckPasswordSecurity("aaaa1111"));      // repeated characters
         }
 
+        [Fact]
+        public void SchemaValidationJudgesEachDocumentOnItsOwn()
+        {
+            string folder = _fixture.NewFolder();
+            string schema = Path.Combine(folder, "link.xsd");
+            File.WriteAllText(schema, "<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema'><xs:element name='link' type='xs:int'/></xs:schema>");
+            string[] docs = { "<link>x</link>", "<link>1</link>", "<link>1" }; // invalid, valid, not well-formed
+            for (int i = 0; i < docs.Length; i++)
+                File.WriteAllText(Path.Combine(folder, i + ".xml"), docs[i]);
+            DocSchemaValidator validator = new DocSchemaValidator();
+
+            Assert.NotEqual("", validator.ValidateAgainstSchema(Path.Combine(folder, "0.xml"), schema));
+            Assert.False(validator.Valid);
+            Assert.Equal("", validator.ValidateAgainstSchema(Path.Combine(folder, "1.xml"), schema));
+            Assert.True(validator.Valid);
+            Assert.NotEqual("", validator.ValidateAgainstSchema(Path.Combine(folder, "2.xml"), schema));
+            Assert.False(validator.Valid);
+        }
+
+        [Fact]
+        public void ALinkWithoutCscIdLoads()
+        {
+            string file = _fixture.NewFile("no-id.txt", "no CSC id");
+            string link = file + ".00001.valdeVan";
+            ArchiveFileInfo info = new ArchiveFileInfo("", "owner", "comment", new FileInfo(file), Archiver.NewWormRaid(true));
+            EncryptionHelper.EncryptXmlFileSecureOnly(info.GetXMLMetaInfo(), new PasswordDeriveBytes(ProgramFixture.DefaultPassword, null).CryptDeriveKey("TripleDES", "SHA1", 192, new byte[8]), link);
+
+            Assert.Equal("no-id.txt", new ArchiveFileInfo(link).Filename);
+        }
+
         /// <summary>
         /// A link keyed with another password than the default one: reading it with the default
         /// password throws CryptographicException (which makes LoadForm ask for the password), and

@@ -83,6 +83,14 @@ namespace iMiniArchiver.Tests
         }
 
         [Fact]
+        public void SwitchesWithoutAPathOpenTheConfiguration()
+        {
+            var program = ProgramFixture.Start(_fixture.Work, "-b");
+            ProgramFixture.WaitForWindow("valdeVan Mini Archiver - Configuration");
+            program.Kill();
+        }
+
+        [Fact]
         public void HelpListsTheSwitchesAndEndsWhenClosed()
         {
             using (HelpForm form = new HelpForm())
