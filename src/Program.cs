@@ -28,15 +28,15 @@ namespace iMiniArchiver
 
             Form myForm = null;
 			bool mutexOne = false;
-            String tempFileName = "";
+            String comment = "";
             String logFile = "";
-            String outletmp = null;
-            bool bDoNotArchiveNameMapping = false;
+            String tempCopyFile = null;
+            bool autoSave = false;
             bool usedFirstTime = false;
-            bool deleteFilesAfterArchiving = false;
-            bool FillTempWithExistingCertificates = false;
-            bool ConvertV5CertificateToV6 = false;
-            bool writeOldAeskyAfterV5 = false;
+            bool encrypt = false;
+            bool compress = false;
+            bool deleteSource = false;
+            bool checkHash = false;
 
 			try
 			{
@@ -50,7 +50,7 @@ namespace iMiniArchiver
 				else
 				{
 
-                    string strFirstParameter = "";
+                    string strPath = "";
 					// Switches may appear in any order; every argument that is not a recognised
 					// switch is joined with spaces into one path, so unquoted paths containing
 					// spaces still work.
@@ -63,20 +63,20 @@ namespace iMiniArchiver
                             return;
 						}
                         else if (arg.Equals("-b") || arg.Equals("/b"))
-                            bDoNotArchiveNameMapping = true;
+                            autoSave = true;
                         else if (arg.Equals("-s") || arg.Equals("/s"))
                             usedFirstTime = true;
                         else if (arg.Equals("-e") || arg.Equals("/e"))
-                            deleteFilesAfterArchiving = true;
+                            encrypt = true;
                         else if (arg.Equals("-c") || arg.Equals("/c"))
-                            FillTempWithExistingCertificates = true;
+                            compress = true;
                         else if (arg.Equals("-d") || arg.Equals("/d"))
-                            ConvertV5CertificateToV6 = true;
+                            deleteSource = true;
                         else if (arg.Equals("-f") || arg.Equals("/f"))
-                            writeOldAeskyAfterV5 = true;
+                            checkHash = true;
                         else if (arg.StartsWith("-t:") || arg.StartsWith("/t:"))
 						{
-                            tempFileName = arg.Substring(3);
+                            comment = arg.Substring(3);
 						}
                         else if (arg.StartsWith("-l:") || arg.StartsWith("/l:"))
                         {
@@ -87,30 +87,30 @@ namespace iMiniArchiver
                         }
                         else
                         {
-                            strFirstParameter += arg + " ";
+                            strPath += arg + " ";
                         }
 					}
                     // Trimming removes the space appended after the last path fragment.
-                    strFirstParameter = strFirstParameter.Trim();
+                    strPath = strPath.Trim();
 
 					// Any arguments that are not switches and do not start with "-i" are treated
 					// as a file or folder path; no path, or "-i", opens the configuration form
 					// instead.
-					if (strFirstParameter.Length > 0 && !strFirstParameter.StartsWith("-i"))
+					if (strPath.Length > 0 && !strPath.StartsWith("-i"))
 					{
-                        FileInfo file = new FileInfo(strFirstParameter);
+                        FileInfo file = new FileInfo(strPath);
                         #region handle zip files
                         // Only the first four characters of the extension are compared, ignoring
-                        // case, so any name ending in ".lan" is passed through CheckCopyTempFile
+                        // case, so any name ending in ".val" is passed through CheckCopyTempFile
                         // first.
                         if (file.FullName.EndsWith(FILE_EXTENSION.Substring(0, 4), StringComparison.InvariantCultureIgnoreCase)) {
-                            // first check this file, perhaps we have to debunzip it
+                            // first check this file, perhaps we have to unzip it
                             file = new FileInfo(Misc.CheckCopyTempFile(file));
                             // A different path means a temporary copy was made; it is remembered
-                            // in outletmp so the finally block deletes it.
-                            if (!file.FullName.Equals(Path.GetFullPath(strFirstParameter)))
+                            // in tempCopyFile so the finally block deletes it.
+                            if (!file.FullName.Equals(Path.GetFullPath(strPath)))
                             {
-                                outletmp = file.FullName;
+                                tempCopyFile = file.FullName;
                                 myForm = new InfoForm();
                                 ((InfoForm)myForm).SetFileName(file.FullName);
                             } 
@@ -129,12 +129,12 @@ namespace iMiniArchiver
                             if(r1.Match(file.Name).Success || file.FullName.Contains("Temporary Internet Files"))
                             {
                                 file = new FileInfo(Misc.GetCopyTempFile(file));
-                                if (!file.FullName.Equals(strFirstParameter))
-                                    outletmp = file.FullName;
+                                if (!file.FullName.Equals(strPath))
+                                    tempCopyFile = file.FullName;
                             myForm = new InfoForm();
                             ((InfoForm)myForm).SetFileName(file.FullName);
                             } else {
-							    myForm = new LoadForm(file.FullName, bDoNotArchiveNameMapping, writeOldAeskyAfterV5, logFile);
+							    myForm = new LoadForm(file.FullName, autoSave, checkHash, logFile);
                             }
 						}
                         #endregion
@@ -148,8 +148,8 @@ namespace iMiniArchiver
                                 // 1024 * 1024 = 10485760 bytes.
                                 if (file.Length < 1024 * 1024 * 10)
                                 {
-                                    String[] filenames = new String[1] {strFirstParameter};
-                                    myForm = new SaveForm(filenames, bDoNotArchiveNameMapping, tempFileName, deleteFilesAfterArchiving, FillTempWithExistingCertificates, ConvertV5CertificateToV6, logFile);
+                                    String[] filenames = new String[1] {strPath};
+                                    myForm = new SaveForm(filenames, autoSave, comment, encrypt, compress, deleteSource, logFile);
                                 }
                                 else
                                 {
@@ -160,10 +160,10 @@ namespace iMiniArchiver
                             #region handle directory archiving
                             catch (FileNotFoundException)
                             {
-                                DirectoryInfo dir = new DirectoryInfo(strFirstParameter);
+                                DirectoryInfo dir = new DirectoryInfo(strPath);
                                 if (dir.Exists)
                                 {
-                                    myForm = new iMiniArchiver.DirectoryArchiving.DirectorySaveForm(dir, bDoNotArchiveNameMapping, tempFileName, deleteFilesAfterArchiving, FillTempWithExistingCertificates, ConvertV5CertificateToV6, logFile);
+                                    myForm = new iMiniArchiver.DirectoryArchiving.DirectorySaveForm(dir, autoSave, comment, encrypt, compress, deleteSource, logFile);
                                 }
                                 else
                                     throw;
@@ -175,7 +175,7 @@ namespace iMiniArchiver
 					else
 					{
                         myForm = new ConfigForm();
-                        if(strFirstParameter.StartsWith("-i"))
+                        if(strPath.StartsWith("-i"))
                             ((ConfigForm)myForm).Install();
 					}
 
@@ -197,8 +197,8 @@ namespace iMiniArchiver
                 {
                     // Deleting the temporary copy is best effort; a failure here must not hide an
                     // earlier error or skip releasing the mutex.
-                    if (outletmp != null && File.Exists(outletmp))
-                        File.Delete(outletmp);
+                    if (tempCopyFile != null && File.Exists(tempCopyFile))
+                        File.Delete(tempCopyFile);
                 }
                 catch { }
 
