@@ -174,7 +174,7 @@ namespace iMiniArchiver
 
 				// Retrieve data ...
 				byte[][] csc = null;
-				string[] fxy = null;
+				string[] sel = null;
 				int[] fsz = null;
 				WormRaid wr = null;
 				bool successful = true;
@@ -198,12 +198,11 @@ namespace iMiniArchiver
 							wr = NewWormRaid(true);
 						}
 
-						csc = new byte[1][];
-						fxy = new string[1];
+						sel = new string[1];
 						fsz = new int[1];
 
-						fxy[0] = "00000000000000000000000000000000000000000000000000000000000000000000";
-						csc = wr.ReadCsc(_cscID, strSecret, fxy, fsz, iStub);
+						sel[0] = "00000000000000000000000000000000000000000000000000000000000000000000";
+						csc = wr.ReadCsc(_cscID, strSecret, sel, fsz, iStub);
 
 						if (_checkHash)
 						{
@@ -340,11 +339,11 @@ namespace iMiniArchiver
 
     internal void DoSave(bool normalHost, bool autoSave, string batchLogFile)
     {
-      string strCsCid = "";
+      string linkFile = "";
 
       try
 			{
-				strCsCid = DoSave(normalHost, strCsCid);
+				linkFile = DoSave(normalHost, linkFile);
 			}
 			catch(Exception error)
 			{
@@ -386,10 +385,10 @@ namespace iMiniArchiver
 
 				Environment.Exit(-1);
 			}
-			OnSaveEnd(new SaveEventArgs(strCsCid));
+			OnSaveEnd(new SaveEventArgs(linkFile));
     }
 
-    internal string DoSave(bool normalHost, string ita)
+    internal string DoSave(bool normalHost, string linkFile)
     {
       string strCscId = "";
 
@@ -417,8 +416,8 @@ namespace iMiniArchiver
         WormRaid wr = NewWormRaid(normalHost);
 
         FileInfo fileInfo = new FileInfo(_fileName);
-        XmlDocument overwrittenXml = GetXMLMetaInfo(ita, strCscId, fileInfo, wr);
-        overwrittenXml.Save(meta);
+        XmlDocument metaXml = GetXMLMetaInfo(linkFile, strCscId, fileInfo, wr);
+        metaXml.Save(meta);
 
         // Perform transfer ...
         inc = new byte[1][];
@@ -448,10 +447,10 @@ namespace iMiniArchiver
 
         strCscId = wr.CreateCsc(strSecret, strRetention, strProp, inc, met, sel, iStub);
 
-        ita = _expectedLinkFile;
+        linkFile = _expectedLinkFile;
         // no expected name: automatic renaming to the first version that has no link file yet
-        for (int version = 1; _expectedLinkFile == null && (ita == null || File.Exists(ita)); version++)
-          ita = String.Format("{0}.{1:D5}{2}", _fileName, version, Program.FILE_EXTENSION);
+        for (int version = 1; _expectedLinkFile == null && (linkFile == null || File.Exists(linkFile)); version++)
+          linkFile = String.Format("{0}.{1:D5}{2}", _fileName, version, Program.FILE_EXTENSION);
 
         #region check stored archive hash
         // check stored archive hash
@@ -459,7 +458,7 @@ namespace iMiniArchiver
         {
           successful = false;
           string strHashStored = wr.ReadHashCsc(strCscId, strSecret, new string[] { "SHA512" }, sel, new int[1], 1)[0];
-          if (strHashStored.Equals(overwrittenXml.DocumentElement.GetElementsByTagName("FileHash")[0].InnerText))
+          if (strHashStored.Equals(metaXml.DocumentElement.GetElementsByTagName("FileHash")[0].InnerText))
           {
             successful = true;
           }
@@ -471,21 +470,20 @@ namespace iMiniArchiver
         {
           // derive key for encryption
           PasswordDeriveBytes pdb = new PasswordDeriveBytes(_password, null);
-          byte[] ivz = new byte[8];
-          byte[] iv = ivz;
+          byte[] iv = new byte[8];
           byte[] key = pdb.CryptDeriveKey("TripleDES", "SHA1", 24 * 8, iv);
 
           // create link file and encrypt its node's data not the entire document
-          EncryptionHelper.EncryptXmlFileSecureOnly(GetXMLMetaInfo(ita, strCscId, fileInfo, wr), key, ita);
+          EncryptionHelper.EncryptXmlFileSecureOnly(GetXMLMetaInfo(linkFile, strCscId, fileInfo, wr), key, linkFile);
 
           // change previous LastAccessTime, LastWriteTime and CreationTime back to origin
-          FileInfo fileInfoLnk = new FileInfo(ita);
+          FileInfo fileInfoLnk = new FileInfo(linkFile);
           fileInfoLnk.LastAccessTime = fileInfo.LastAccessTime;
           fileInfoLnk.LastWriteTime = fileInfo.LastWriteTime;
           fileInfoLnk.CreationTime = fileInfo.CreationTime;
 
           XmlDocument testdoc = new XmlDocument(); //Create a new XmlDocument
-          EncryptionHelper.DecryptXmlFileSecureOnly(new FileInfo(ita), ref testdoc, key);
+          EncryptionHelper.DecryptXmlFileSecureOnly(new FileInfo(linkFile), ref testdoc, key);
 
           // change ACL back to source values (NTFS rights, Windows only)
           if (Environment.OSVersion.Platform == PlatformID.Win32NT)
@@ -519,10 +517,10 @@ namespace iMiniArchiver
         #endregion
       }
 
-      return ita;
+      return linkFile;
     }
 
-    private void Validate(XmlDocument doc2)
+    private void Validate(XmlDocument doc)
     {
       DocSchemaValidator val = new DocSchemaValidator();// create our generic schema validator
 
@@ -531,7 +529,7 @@ namespace iMiniArchiver
       
       MemoryStream memStream = new MemoryStream(); //If needed directly use document as memory stream
       
-      byte[] xmlData = System.Text.Encoding.UTF8.GetBytes(doc2.DocumentElement.OuterXml);//Convert to byte array
+      byte[] xmlData = System.Text.Encoding.UTF8.GetBytes(doc.DocumentElement.OuterXml);//Convert to byte array
       
       memStream.Write(xmlData, 0, xmlData.Length);//Write to stream
       memStream.Flush();
@@ -544,24 +542,24 @@ namespace iMiniArchiver
       }    
     }
 
-    private XmlDocument GetXMLMetaInfo(string ita, string cscid, FileInfo fi, WormRaid wr)
+    private XmlDocument GetXMLMetaInfo(string linkFile, string cscid, FileInfo fi, WormRaid wr)
     {
-      if (!_archivedFiles.ContainsKey(ita))
+      if (!_archivedFiles.ContainsKey(linkFile))
       {
         ArchiveFileInfo afi = new ArchiveFileInfo(cscid, _owner, _comment, fi, wr);
         // try to get version from file name FileVersionNumber
-        if (ita != null && ita.Length > 14)
-          afi.FileVersion = ita.Substring(ita.Length - 14, 5);
-        _archivedFiles.Add(ita, afi);
+        if (linkFile != null && linkFile.Length > 14)
+          afi.FileVersion = linkFile.Substring(linkFile.Length - 14, 5);
+        _archivedFiles.Add(linkFile, afi);
         return afi.GetXMLMetaInfo();
       }
       else
       {
         if (cscid != null && cscid.Length == 152)
-          _archivedFiles[ita].CscId = cscid;
-        if (_archivedFiles[ita].FileVersion.Equals("00000"))
-          _archivedFiles[ita].FileVersion = ita.Substring(ita.Length - 14, 5);
-        return _archivedFiles[ita].GetXMLMetaInfo();
+          _archivedFiles[linkFile].CscId = cscid;
+        if (_archivedFiles[linkFile].FileVersion.Equals("00000"))
+          _archivedFiles[linkFile].FileVersion = linkFile.Substring(linkFile.Length - 14, 5);
+        return _archivedFiles[linkFile].GetXMLMetaInfo();
       }
     }
     
@@ -734,7 +732,7 @@ namespace iMiniArchiver
       int iLower = 0;
       int iDigit = 0;
       int iSpecial = 0;
-      int iInvalid = 0;
+      int iRepeated = 0;
 
       SortedList<char, char> distincter = new SortedList<char, char>();
 
@@ -760,7 +758,7 @@ namespace iMiniArchiver
         }
         catch
         {
-          iInvalid++;
+          iRepeated++;
         }
       }
 
@@ -788,9 +786,9 @@ namespace iMiniArchiver
       iPassword = iPassword + sPassword.Length;
 
       // penalty repeated characters
-      int iInvalidPenalty = iInvalid * 3;
-      if (iInvalidPenalty > 55) iInvalidPenalty = 55;
-      iPassword = iPassword - iInvalidPenalty;
+      int iRepeatedPenalty = iRepeated * 3;
+      if (iRepeatedPenalty > 55) iRepeatedPenalty = 55;
+      iPassword = iPassword - iRepeatedPenalty;
 
       // normalize
       if (iPassword > 100) iPassword = 100;

@@ -26,9 +26,9 @@ namespace iMiniArchiver
         }
 
         [SoapDocumentMethod(NAMESPACE + "ReadCsc", RequestNamespace = NAMESPACE, ResponseNamespace = NAMESPACE, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
-        public byte[][] ReadCsc(string cscId, string secret, string[] fxy, int[] fsz, int stub)
+        public byte[][] ReadCsc(string cscId, string secret, string[] sel, int[] fsz, int stub)
         {
-            return (byte[][])this.Invoke("ReadCsc", new object[] { cscId, secret, fxy, fsz, stub })[0];
+            return (byte[][])this.Invoke("ReadCsc", new object[] { cscId, secret, sel, fsz, stub })[0];
         }
 
         [SoapDocumentMethod(NAMESPACE + "ReadHashCsc", RequestNamespace = NAMESPACE, ResponseNamespace = NAMESPACE, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
