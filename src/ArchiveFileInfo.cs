@@ -96,11 +96,11 @@ namespace iMiniArchiver
         public void LoadXMLMetaInfo(string filename, string password)
         {
             PasswordDeriveBytes pdb = new PasswordDeriveBytes(password, null);
-            byte[] salt = new byte[8];
+            byte[] iv = new byte[8];
 
-            byte[] base64pathword = pdb.CryptDeriveKey("TripleDES", "SHA1", 192, salt);
+            byte[] key = pdb.CryptDeriveKey("TripleDES", "SHA1", 192, iv);
             XmlDocument infoDoc = new XmlDocument();
-            EncryptionHelper.DecryptXmlFileSecureOnly(new FileInfo(filename), ref infoDoc, base64pathword);
+            EncryptionHelper.DecryptXmlFileSecureOnly(new FileInfo(filename), ref infoDoc, key);
             
 
             XmlElement scrt = infoDoc.DocumentElement["secure"];

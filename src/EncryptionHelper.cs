@@ -12,20 +12,20 @@ namespace iMiniArchiver
 {
     internal class EncryptionHelper
     {
-        Dictionary<string, ArchiveFileInfo> xPathDocuments = new Dictionary<string, ArchiveFileInfo>();
+        Dictionary<string, ArchiveFileInfo> archiveFileInfos = new Dictionary<string, ArchiveFileInfo>();
 
         internal ArchiveFileInfo XMLGetValue(string filename)
         {
             try
             {
-                if (xPathDocuments.ContainsKey(filename))
+                if (archiveFileInfos.ContainsKey(filename))
                 {
-                    return xPathDocuments[filename];
+                    return archiveFileInfos[filename];
                 }
                 else
                 {
                     ArchiveFileInfo afi =  new ArchiveFileInfo(filename);
-                    xPathDocuments.Add(filename, afi);
+                    archiveFileInfos.Add(filename, afi);
                     return afi;
                 }
             }
@@ -44,9 +44,9 @@ namespace iMiniArchiver
         {
             try
             {
-                if (xPathDocuments.ContainsKey(filename))
+                if (archiveFileInfos.ContainsKey(filename))
                 {
-                    return xPathDocuments[filename].Password;
+                    return archiveFileInfos[filename].Password;
                 }
                 return null;
             }
@@ -65,14 +65,14 @@ namespace iMiniArchiver
         {
             try
             {
-                if (xPathDocuments.ContainsKey(filename))
+                if (archiveFileInfos.ContainsKey(filename))
                 {
-                    return xPathDocuments[filename];
+                    return archiveFileInfos[filename];
                 }
                 else
                 {
                     ArchiveFileInfo afi = new ArchiveFileInfo(filename, password);
-                    xPathDocuments.Add(filename, afi);
+                    archiveFileInfos.Add(filename, afi);
                     return afi;
                 }
             }
@@ -118,10 +118,10 @@ namespace iMiniArchiver
             return value;
         }
 
-        internal static void EncryptXmlFile(XmlDocument doc, byte[] base64pathword, string targetFile)
+        internal static void EncryptXmlFile(XmlDocument doc, byte[] key, string targetFile)
         {
             TripleDESCryptoServiceProvider symScr = new TripleDESCryptoServiceProvider();
-            symScr.Key = base64pathword;
+            symScr.Key = key;
             symScr.GenerateIV();
 
             EncryptedXml eXml = new EncryptedXml(doc);
@@ -152,10 +152,10 @@ namespace iMiniArchiver
             }
         }
 
-        internal static void EncryptXmlFileSecureOnly(XmlDocument doc, byte[] base64pathword, string targetFile)
+        internal static void EncryptXmlFileSecureOnly(XmlDocument doc, byte[] key, string targetFile)
         {
             TripleDESCryptoServiceProvider symScr = new TripleDESCryptoServiceProvider();
-            symScr.Key = base64pathword;
+            symScr.Key = key;
             symScr.GenerateIV();
 
             EncryptedXml eXml = new EncryptedXml(doc);
@@ -185,14 +185,14 @@ namespace iMiniArchiver
             }
         }
 
-        internal static void DecryptXmlFile(FileInfo encryptedFile, ref XmlDocument doc, byte[] base64pathword)
+        internal static void DecryptXmlFile(FileInfo encryptedFile, ref XmlDocument doc, byte[] key)
         {
             try
             {
                 TripleDESCryptoServiceProvider symScr;
 
                 symScr = new TripleDESCryptoServiceProvider();
-                symScr.Key = base64pathword;
+                symScr.Key = key;
                 symScr.IV = Convert.FromBase64String("mAQjdJRfJUs=");
                 doc.XmlResolver = null;
                 doc.Load(encryptedFile.FullName);
@@ -209,12 +209,12 @@ namespace iMiniArchiver
             }
         }
 
-        internal static void DecryptXmlFileSecureOnly(FileInfo encryptedFile, ref XmlDocument doc, byte[] base64pathword)
+        internal static void DecryptXmlFileSecureOnly(FileInfo encryptedFile, ref XmlDocument doc, byte[] key)
         {
                 TripleDESCryptoServiceProvider symScr;
 
                 symScr = new TripleDESCryptoServiceProvider();
-                symScr.Key = base64pathword;
+                symScr.Key = key;
                 symScr.IV = Convert.FromBase64String("mAQjdJRfJUs=");
                 doc.XmlResolver = null;
                 doc.Load(encryptedFile.FullName);
