@@ -36,10 +36,10 @@ namespace iMiniArchiver
             foreach (string fileName in fileNames)
             {
                 fi = new FileInfo(fileName);
-                ListingFileInfo itf = new ListingFileInfo(fi, false);
+                ListingFileInfo lfi = new ListingFileInfo(fi, false);
                 foreach (FileInfo link in fi.Directory.GetFiles(fi.Name + ".?????" + Program.FILE_EXTENSION))
-                    itf.AddNewLinkFile(link.FullName);
-                list.Add(itf);
+                    lfi.AddNewLinkFile(link.FullName);
+                list.Add(lfi);
             }
             saveControl1.LoadTable(list, fi.DirectoryName, autoSave);
             saveControl1.SetComment(comment);

@@ -51,13 +51,13 @@ namespace iMiniArchiver.DirectoryArchiving
             List<ListingFileInfo> list = new List<ListingFileInfo>();
             List<string> linkFiles = new List<string>();
             Dictionary<string, ListingFileInfo> dict = new Dictionary<string, ListingFileInfo>();
-            ListingFileInfo itf;
+            ListingFileInfo lfi;
 
             // Files ending in ".valdeVan" are collected as link files. Other files are listed only
             // if smaller than 10485760 bytes (10 MiB); larger ones are skipped without a message.
             foreach (System.IO.FileInfo fi in dir.GetFiles("*", SearchOption.TopDirectoryOnly))
             {
-                if (fi.FullName.EndsWith(".valdeVan"))
+                if (fi.FullName.EndsWith(Program.FILE_EXTENSION))
                 {
                     linkFiles.Add(fi.Name);
                 }
@@ -67,9 +67,9 @@ namespace iMiniArchiver.DirectoryArchiving
                     // is left out of the list.
                     try
                     {
-                        itf = new ListingFileInfo(fi, false);
-                        list.Add(itf);
-                        dict.Add(fi.Name, itf);
+                        lfi = new ListingFileInfo(fi, false);
+                        list.Add(lfi);
+                        dict.Add(fi.Name, lfi);
                     }
                     catch (UnauthorizedAccessException)
                     {
@@ -95,10 +95,10 @@ namespace iMiniArchiver.DirectoryArchiving
                     dict[name].AddNewLinkFile(Path.Combine(dir.FullName, link));
                 else
                 {
-                    itf = new ListingFileInfo(new FileInfo(Path.Combine(dir.FullName, name)), true);
-                    itf.AddNewLinkFile(Path.Combine(dir.FullName, link));
-                    list.Add(itf);
-                    dict.Add(name, itf);
+                    lfi = new ListingFileInfo(new FileInfo(Path.Combine(dir.FullName, name)), true);
+                    lfi.AddNewLinkFile(Path.Combine(dir.FullName, link));
+                    list.Add(lfi);
+                    dict.Add(name, lfi);
                 }
             }
 

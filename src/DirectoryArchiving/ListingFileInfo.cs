@@ -8,7 +8,7 @@ namespace iMiniArchiver.DirectoryArchiving
         private String hash;
         private FileInfo _file;
         private bool _isArchived = false;
-        private bool _succssfulSaved;
+        private bool _successfulSaved;
         private bool _isModified = false;
         private String _saveLinkFileName;
         private String currentLinkFile = null;
@@ -111,17 +111,17 @@ namespace iMiniArchiver.DirectoryArchiving
             }
         }
 
-        public bool SuccssfulSaved
+        public bool SuccessfulSaved
         {
             get
             {
-                return _succssfulSaved;
+                return _successfulSaved;
             }
             set 
             {
                 // Once set to true this flag stays true; later false values are ignored.
-                if (!_succssfulSaved)
-                    _succssfulSaved = value;
+                if (!_successfulSaved)
+                    _successfulSaved = value;
             }
         }
 
@@ -169,7 +169,7 @@ namespace iMiniArchiver.DirectoryArchiving
         /// Examples: "00000" when never archived, "= 00007" when version 7 is unchanged, "00007"
         /// when changed since version 7.
         /// </summary>
-        internal String GetSatusString()
+        internal String GetStatusString()
         {
             if(!_isArchived)
                 return "00000";

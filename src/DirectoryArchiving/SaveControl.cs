@@ -53,7 +53,7 @@ namespace iMiniArchiver.DirectoryArchiving
             listView1.Items.Clear();
             foreach (ListingFileInfo lfi in list)
             {
-                ListViewItem item = new ListViewItem(new string[] { lfi.FileName, lfi.LastModifiedTime, lfi.Size, lfi.GetSatusString() });
+                ListViewItem item = new ListViewItem(new string[] { lfi.FileName, lfi.LastModifiedTime, lfi.Size, lfi.GetStatusString() });
                 item.Tag = lfi;
                 item.Checked = lfi.File.Exists && (!lfi.IsArchived || lfi.IsModified);
                 listView1.Items.Add(item);
@@ -90,10 +90,10 @@ namespace iMiniArchiver.DirectoryArchiving
                 archiver.ExpectedLinkFile = Path.Combine(_directory, String.Format("{0}.{1:D5}{2}", lfi.FileName, lfi.VersionNumber + 1, Program.FILE_EXTENSION));
                 archiver.SaveEnd += delegate(object sender, EventArgs e)
                 {
-                    lfi.SuccssfulSaved = true;
+                    lfi.SuccessfulSaved = true;
                     lfi.SaveLinkFileName = ((SaveEventArgs)e).LinkFileName;
                     lfi.AddNewLinkFile(lfi.SaveLinkFileName);
-                    item.SubItems[3].Text = lfi.GetSatusString();
+                    item.SubItems[3].Text = lfi.GetStatusString();
                 };
                 archiver.DoSave();
             }

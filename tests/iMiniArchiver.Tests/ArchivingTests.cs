@@ -78,19 +78,19 @@ namespace iMiniArchiver.Tests
             File.Delete(gone);
 
             ListingFileInfo listing = new ListingFileInfo(new FileInfo(same), false);
-            Assert.Equal("00000", listing.GetSatusString());
+            Assert.Equal("00000", listing.GetStatusString());
             listing.AddNewLinkFile(sameLink);
             listing.AddNewLinkFile(ProgramFixture.Save(same, 1)); // an older version changes nothing
-            Assert.Equal("= 00003", listing.GetSatusString());
+            Assert.Equal("= 00003", listing.GetStatusString());
             Assert.Equal(3, listing.VersionNumber);
 
             listing = new ListingFileInfo(new FileInfo(changed), false);
             listing.AddNewLinkFile(changedLink);
-            Assert.Equal("00001", listing.GetSatusString());
+            Assert.Equal("00001", listing.GetStatusString());
 
             listing = new ListingFileInfo(new FileInfo(gone), true);
             listing.AddNewLinkFile(goneLink);
-            Assert.Equal("= 00001", listing.GetSatusString());
+            Assert.Equal("= 00001", listing.GetStatusString());
             Assert.Equal(Misc.GetSizeString(4), listing.Size);
         }
     }
