@@ -14,7 +14,7 @@ namespace iMiniArchiver
 		private string strDocMess;
         private bool _valid = false;
 
-		#region Public Methodss
+		#region Public Methods
 		public DocSchemaValidator()
 		{
 			validationEventHandler = new ValidationEventHandler(Schema_ValidationEventHandler);
@@ -148,7 +148,7 @@ namespace iMiniArchiver
         {
             get { return _valid; }
         }
-		#endregion Public Methodss
+		#endregion Public Methods
 		#region Private Methods
 		/// <summary>
 		/// Each validation error clears Valid, and the message of the last one is the one returned.

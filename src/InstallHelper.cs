@@ -29,13 +29,13 @@ namespace iMiniArchiver
 				FileInfo file = new FileInfo(Application.ExecutablePath);
 
 				// Create the Shortcut
-				IWshRuntimeLibrary.IWshShortcut iwhRuntimeShortcut = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(linkFile);
-				iwhRuntimeShortcut.TargetPath   = file.FullName;
-				iwhRuntimeShortcut.WindowStyle  = 1;
-				iwhRuntimeShortcut.Description  = "valdeVan Mini Archiver";
-				iwhRuntimeShortcut.WorkingDirectory  = file.Directory.FullName;
-				iwhRuntimeShortcut.IconLocation = file.FullName + ", 0";
-				iwhRuntimeShortcut.Save();
+				IWshRuntimeLibrary.IWshShortcut shortcut = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(linkFile);
+				shortcut.TargetPath   = file.FullName;
+				shortcut.WindowStyle  = 1;
+				shortcut.Description  = "valdeVan Mini Archiver";
+				shortcut.WorkingDirectory  = file.Directory.FullName;
+				shortcut.IconLocation = file.FullName + ", 0";
+				shortcut.Save();
 				return true;
 			}
 			catch(Exception ex)
@@ -58,9 +58,9 @@ namespace iMiniArchiver
 				IWshRuntimeLibrary.WshShell shell = new IWshRuntimeLibrary.WshShellClass();
 			
 				// Load the Shortcut
-				IWshRuntimeLibrary.IWshShortcut iwhRuntimeShortcut = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(linkFile);
+				IWshRuntimeLibrary.IWshShortcut shortcut = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(linkFile);
 
-				return iwhRuntimeShortcut.TargetPath;
+				return shortcut.TargetPath;
 			}
 			catch(Exception)
 			{
@@ -140,8 +140,6 @@ namespace iMiniArchiver
 		/// </summary>
 		public static void NotifyOfChange()
 		{
-			IWshRuntimeLibrary.WshShell shell = new IWshRuntimeLibrary.WshShellClass() ;
-
 			SHChangeNotify(0x08000000, 0x2000,
 				new IntPtr(0), new IntPtr(0));
 		}
