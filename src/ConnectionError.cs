@@ -261,8 +261,6 @@ namespace iMiniArchiver
                     sw.WriteLine("------------------------ {0} ------------------------", DateTime.Now.ToString());
                     sw.WriteLine(message);
                     sw.WriteLine("---------------------------------------------------------------------");
-                    sw.Flush();
-                    sw.Close();
                 }
             }
             catch

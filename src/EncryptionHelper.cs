@@ -138,18 +138,7 @@ namespace iMiniArchiver
             // replace the unencrypted XmlElement with an encrypted element
             EncryptedXml.ReplaceElement(doc.DocumentElement, encDataXml, true);
 
-            using (FileStream file = new FileStream(targetFile, FileMode.Create))
-            using (XmlTextWriter writer = new XmlTextWriter(file, Encoding.UTF8))
-            {
-                writer.Formatting = Formatting.Indented;
-                writer.Indentation = 1;
-                writer.IndentChar = '\t';
-                doc.Save(writer);
-                writer.Flush();
-                file.Flush();
-                writer.Close();
-                file.Close();
-            }
+            SaveIndented(doc, targetFile);
         }
 
         internal static void EncryptXmlFileSecureOnly(XmlDocument doc, byte[] key, string targetFile)
@@ -172,6 +161,14 @@ namespace iMiniArchiver
             // replace the unencrypted XmlElement with an encrypted element
             EncryptedXml.ReplaceElement(doc.DocumentElement["secure"], encDataXml, true);
 
+            SaveIndented(doc, targetFile);
+        }
+
+        /// <summary>
+        /// Writes the document to the file as UTF-8, indented with one tab a level.
+        /// </summary>
+        private static void SaveIndented(XmlDocument doc, string targetFile)
+        {
             using (FileStream file = new FileStream(targetFile, FileMode.Create))
             using (XmlTextWriter writer = new XmlTextWriter(file, Encoding.UTF8))
             {
@@ -179,9 +176,6 @@ namespace iMiniArchiver
                 writer.Indentation = 1;
                 writer.IndentChar = '\t';
                 doc.Save(writer);
-                writer.Flush();
-                writer.Close();
-                file.Close();
             }
         }
 
